@@ -1502,8 +1502,6 @@ namespace FlightRouteV2
         /// <returns>修改后的a，b坐标</returns>
         public static List<List<Vector3>> ABypassB(Vector3[] aVecs, Vector3[] bVecs, SomeCalculateWay StrPrint,Schedule GetVal,CancellationToken cancellationToken, out bool isPass,List<int> mappingId = null)
         {
-            // isPass is set true only when the direct paths had no conflicts; the later success
-            // branches leave it false.
             isPass = false;
             long unixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             StrPrint("-------3D绕行，开始-------");
@@ -1583,6 +1581,7 @@ namespace FlightRouteV2
             if (planesWithCollision.Count == 0)
             {
                 StrPrint("第一次绕行成功！");
+                isPass = true;
                 unixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - unixTimestamp;
                 StrPrint(string.Format("用时：{0}秒", unixTimestamp));
                 StrPrint("-------3D绕行，结束-------");
@@ -1665,6 +1664,7 @@ namespace FlightRouteV2
             if (planesWithCollision.Count == 0)
             {
                 StrPrint("第二次绕行成功！");
+                isPass = true;
                 unixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - unixTimestamp;
                 StrPrint(string.Format("用时：{0}秒", unixTimestamp));
                 StrPrint("-------3D绕行，结束-------");
@@ -1697,10 +1697,8 @@ namespace FlightRouteV2
                 int i = 0;
                 foreach (int id in planesWithCollision)//0-n 对应碰撞的个数
                 {
-                    // Progress is reported before the increment here, so this attempt reports
-                    // 0..(n−1)/n and never 100%.
-                    GetVal(i * 100 / planesWithCollision.Count);
                     i++;
+                    GetVal(i * 100 / planesWithCollision.Count);
                     List<Vector3> ringArr1 = GetRingVec(aVecs[id], bVecs[id],0, 100, 10, 600, 300, "retrun");
                     ringArr1.Insert(0, middle1[id]);//插入第一个中间变量
                     List<Vector3> ringArr2 = GetRingVec(aVecs[id], bVecs[id], 1, 100, 10, 600, 300, "retrun");
@@ -1757,6 +1755,7 @@ namespace FlightRouteV2
             if (planesWithCollision.Count == 0)
             {
                 StrPrint("第三次绕行成功！");
+                isPass = true;
                 unixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - unixTimestamp;
                 StrPrint(string.Format("用时：{0}秒", unixTimestamp));
                 StrPrint("-------3D绕行，结束-------");
@@ -1773,7 +1772,7 @@ namespace FlightRouteV2
             StrPrint(string.Format("用时：{0}秒", unixTimestamp));
             StrPrint("-------3D绕行，结束-------");
             // If all three attempts fail, an empty list is returned, the same result as when the
-            // direct paths had no conflicts, and isPass stays false.
+            // direct paths had no conflicts; isPass stays false.
             return list;
         }
 
@@ -2029,7 +2028,7 @@ namespace FlightRouteV2
                 // If the start centre lies between lines about one fifth in from each edge of the
                 // grid, the whole spread formation is moved back by half of an edge point's
                 // offset, to stay centred.
-                if (IsPointBetweenLines(bMid[(int)Math.Ceiling(length / 5.0) - 1], bMid[(int)Math.Ceiling(length / 5.0) - 1 + length], bMid[length - ((int)Math.Ceiling(length / 5.0) - 1)], bMid[length - ((int)Math.Ceiling(length / 5.0) - 1) + length], middleVec))
+                if (IsPointBetweenLines(bMid[(int)Math.Ceiling(length / 5.0) - 1], bMid[(int)Math.Ceiling(length / 5.0) - 1 + length], bMid[length - (int)Math.Ceiling(length / 5.0)], bMid[length - (int)Math.Ceiling(length / 5.0) + length], middleVec))
                 {
                     if (GageLength(aMid[0], aVecs[0]) > GageLength(aMid[num - 1], aVecs[num - 1]))
                     {

@@ -82,11 +82,23 @@ namespace FlightRouteV2.Tests
             List<int> progress = new List<int>();
             List<List<Vector3>> waypoints = FlyVecFun.ABypassB(SixStarts, SixEnds, Quiet, progress.Add, CancellationToken.None, out bool isPass);
             Assert.Single(waypoints);
+            Assert.True(isPass);
             Assert.False(HasConflict(SixStarts, waypoints[0]));
             Assert.False(HasConflict(waypoints[0], SixEnds));
             Assert.Equal(new[] { 16, 33, 50, 66, 83, 100 }, progress);
 
             Assert.Null(FlyVecFun.ABypassB(SixStarts, SixEnds, Quiet, progress.Add, new CancellationToken(true), out isPass));
+        }
+
+        [Fact]
+        public void ABypassBReportsProgressToTheEndOfEveryAttempt()
+        {
+            // Two drones from one start conflict whatever waypoints they take, so all three attempts run and fail.
+            List<int> progress = new List<int>();
+            List<List<Vector3>> waypoints = FlyVecFun.ABypassB(new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 0) }, new[] { new Vector3(1000, 0, 0), new Vector3(0, 0, 1000) }, Quiet, progress.Add, CancellationToken.None, out bool isPass);
+            Assert.Empty(waypoints);
+            Assert.False(isPass);
+            Assert.Equal(new[] { 50, 100, 50, 100, 50, 100 }, progress);
         }
 
         [Fact]
@@ -126,6 +138,18 @@ namespace FlightRouteV2.Tests
             for (int i = 0; i < 9; i++)
             {
                 AssertNear(starts[i] + new Vector3(0, 0, 300 - 300 * (i / 3)), pulled[i]);
+            }
+        }
+
+        [Fact]
+        public void NormalPullSpreadsTheFormationColumnByColumnAndCentresIt()
+        {
+            // A zig-zag in the plane x = 500, which lies between grid columns 0 and 2.
+            Vector3[] starts = Enumerable.Range(0, 9).Select(i => new Vector3(500, i % 2 == 0 ? 1000 : 1300, 300 * i)).ToArray();
+            Vector3[] pulled = FlyVecFun.NormalPull(starts, Grid(), Quiet);
+            for (int i = 0; i < 9; i++)
+            {
+                AssertNear(starts[i] + new Vector3(300 * (i % 3) - 300, 0, 0), pulled[i]);
             }
         }
 
