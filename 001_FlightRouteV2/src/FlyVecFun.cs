@@ -1850,21 +1850,20 @@ namespace FlightRouteV2
             //然后 middle和V1计算该 层数的位置开始进行循环
             Vector3 middle = aVec + (bVec - aVec) * offSetProportion;
             
-            // Rows 1–3 hold the local axes, with the path direction first, and row 4 the ring
-            // centre, so a local point maps to centre + x·zAxis + y·xAxis; GetVecsOnCircle's
-            // circles lie in the plane of the path direction and xAxis, so they contain the path
-            // direction and are not perpendicular to it.
+            // Rows 1–3 hold the local axes, with the path direction last, and row 4 the ring
+            // centre, so a local point maps to centre + x·ySxis + y·xAxis; GetVecsOnCircle's
+            // circles lie across the path.
             Matrix newMa = new Matrix()
             {
-                M11 = zAxis.X,
-                M12 = zAxis.Y,
-                M13 = zAxis.Z,
+                M11 = ySxis.X,
+                M12 = ySxis.Y,
+                M13 = ySxis.Z,
                 M21 = xAxis.X,
                 M22 = xAxis.Y,
                 M23 = xAxis.Z,
-                M31 = ySxis.X,
-                M32 = ySxis.Y,
-                M33 = ySxis.Z,
+                M31 = zAxis.X,
+                M32 = zAxis.Y,
+                M33 = zAxis.Z,
                 M41 = middle.X,
                 M42 = middle.Y,
                 M43 = middle.Z

@@ -110,6 +110,8 @@ namespace FlightRouteV2.Tests
             AssertNear(new Vector3(2000, 0, 0), ring[0]);
             int[] perRing = ring.GroupBy(v => (int)Math.Round((v - ring[0]).GetMag() / 300)).OrderBy(g => g.Key).Select(g => g.Count()).ToArray();
             Assert.Equal(new[] { 1, 6, 12, 18 }, perRing);
+            // The rings lie across the path, in the plane x = 2000.
+            Assert.All(ring, v => Assert.Equal(2000, v.X, 6));
         }
 
         [Fact]
