@@ -759,12 +759,13 @@ namespace FlightRouteV2
                     if (item.Count > crossingLimit)
                         continue;
                     List<List<int>> itemPermutations = Permutations(item);
-                    // Removing the first permutation drops the identity ordering, so a group is
-                    // always rearranged, even when it cannot improve. A group of size 1 cannot
-                    // occur, because each group comes from at least one pair.
+                    // Removing the first permutation drops the identity ordering; the current
+                    // layout is the first candidate instead, so a group is kept when no
+                    // rearrangement has fewer conflicts. A group of size 1 cannot occur, because
+                    // each group comes from at least one pair.
                     itemPermutations.RemoveAt(0);
-                    List<int> itemAreaSize = new List<int>();
-                    List<Vector3[]> itemNewBVecs = new List<Vector3[]>();
+                    List<int> itemAreaSize = new List<int> { AirImitation(aVecs, newBVecs).Count };
+                    List<Vector3[]> itemNewBVecs = new List<Vector3[]> { newBVecs };
                     foreach (var sign in itemPermutations)
                     {
                         Vector3[] thisBVecs = newBVecs.ToArray();
