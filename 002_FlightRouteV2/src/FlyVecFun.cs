@@ -1061,7 +1061,8 @@ namespace FlightRouteV2
         }
 
         /// <summary>
-        /// The rows are an orthonormal frame whose X axis runs along a→b, and row 4 is the origin.
+        /// The rows are an orthonormal frame whose last axis (row 3) runs along a→b, so circles in
+        /// the local X–Y plane lie across the path, and row 4 is the origin.
         /// If a→b is parallel to UnitY, uY normalises a zero vector. Odd offCount values move the
         /// origin toward b, and even ones move it toward a. Example: with offCount = 1, offSped =
         /// middleProportion + layHight / magX.
@@ -1080,15 +1081,15 @@ namespace FlightRouteV2
             Vector3 offsetVec = aVec + (bVec - aVec) * offSped;
             Matrix bMatrix = new Matrix
             {
-                M11 = uX.X,
-                M12 = uX.Y,
-                M13 = uX.Z,
+                M11 = uZ.X,
+                M12 = uZ.Y,
+                M13 = uZ.Z,
                 M21 = uY.X,
                 M22 = uY.Y,
                 M23 = uY.Z,
-                M31 = uZ.X,
-                M32 = uZ.Y,
-                M33 = uZ.Z,
+                M31 = uX.X,
+                M32 = uX.Y,
+                M33 = uX.Z,
                 M41 = offsetVec.X,
                 M42 = offsetVec.Y,
                 M43 = offsetVec.Z,

@@ -75,8 +75,8 @@ namespace FlightRouteV2.Tests
             List<List<Vector3>> waypoints = FlyVecFun.ABypassB(starts, ends, Quiet);
             Assert.Single(waypoints);
             AssertNear(new Vector3(1000, 0, 0), waypoints[0][0]);
-            // The first ring point that clears: radius 440 at 60° from the path, beside it.
-            AssertNear(new Vector3(780, 0, 220 * Math.Sqrt(3)), waypoints[0][1]);
+            // The first ring point, radius 220 across the path, clears.
+            AssertNear(new Vector3(1000, 220, 0), waypoints[0][1]);
         }
     }
 }
