@@ -298,14 +298,13 @@ namespace FlightRouteV2
             // The test divides the triple product by the length of the vec21 x vec31 cross
             // product, so the result is the distance of vec4 from the plane through the first
             // three points; a 0.1 tolerance applies to that distance. If the first three points
-            // are collinear the magnitude is zero, and the result is NaN or infinity rather than a
-            // distance.
+            // are collinear the magnitude is zero, and any fourth point lies on a plane with them.
             Vector3 vec21 = vec2 - vec1, vec31 = vec3 - vec1, vec41 = vec4 - vec1;
             Vector3 crossPro = CrossPro(vec21, vec31);
             double crossProDotVec41 = DotPro(crossPro, vec41) / crossPro.GetMag();
 
             double maxDiffer = 0.1;
-            return Math.Abs(crossProDotVec41) < maxDiffer;
+            return crossPro.GetMag() == 0 || Math.Abs(crossProDotVec41) < maxDiffer;
         }
 
         private static bool IsVecsOnLine(Vector3 vec1, Vector3 vec2, Vector3 vec3, Vector3 vec4)
