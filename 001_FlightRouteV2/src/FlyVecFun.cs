@@ -1279,11 +1279,11 @@ namespace FlightRouteV2
                         List<List<int>> result = Permutations(item); //全排列不同交换方式
                         List<int> itemInit = result[0];//原始交换方式
                         // Entry 0 is the current assignment (Permutations keeps input order
-                        // first), so only alternatives are tried; the current one therefore is not
-                        // a candidate and the group is always reassigned.
+                        // first), so only alternatives are tried; the current one is the first
+                        // candidate instead, and the group is kept when none has fewer conflicts.
                         result.RemoveAt(0);//移除排在第0位的原始方式
-                        List<int> keyNum = new List<int>();
-                        List<Vector3[]> keyVec = new List<Vector3[]>();
+                        List<int> keyNum = new List<int> { AirImitation(aMid, newBvecs).Count };
+                        List<Vector3[]> keyVec = new List<Vector3[]> { newBvecs };
                         foreach (List<int> perm in result)//遍历所有的排列组合
                         {
                             // Each candidate starts from the current assignment and changes only
@@ -1320,9 +1320,7 @@ namespace FlightRouteV2
 
                         }
 
-                        // Takes one of the tied best candidates at random; for a group of one
-                        // there is a single permutation, result is empty here, and
-                        // GetRandomMinIndex throws.
+                        // Takes one of the tied best candidates at random.
                         newBvecs = keyVec[GetRandomMinIndex(keyNum)];
                     }
                 }
