@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using Xunit;
 
 namespace FlightRouteV2.Tests
@@ -35,6 +36,16 @@ namespace FlightRouteV2.Tests
         {
             Vector3[] pos = { new Vector3(-4, 0, 0), new Vector3(10, 2, 0), new Vector3(0, 4, 6) };
             Assert.Equal(new double[] { 14, 4, 6 }, FlyVecFun.GetVecsWithHighLength(pos));
+        }
+
+        [Fact]
+        public void ContactABOutKeepsAGroupThatNoRearrangementImproves()
+        {
+            // Three drones 150 apart side by side: two neighbouring pairs conflict, and every
+            // rearrangement crosses their legs into more conflicts, so the nearest ends stay.
+            Vector3[] row = { new Vector3(0, 0, 0), new Vector3(150, 0, 0), new Vector3(300, 0, 0) };
+            Vector3[] rowEnds = row.Select(v => v + new Vector3(0, 1000, 0)).ToArray();
+            Assert.Equal(rowEnds, FlyVecFun.ContactABOut(row, rowEnds, Quiet));
         }
     }
 }

@@ -54,12 +54,6 @@ namespace FlightRouteV2.Tests
             Vector3[] ends = { new Vector3(3000, 800, 0), new Vector3(1000, 0, 0), new Vector3(0, 800, 0), new Vector3(2000, 800, 0) };
             Vector3[] matched = FlyVecFun.ContactABOut(starts, ends, Quiet);
             Assert.Equal(new[] { new Vector3(0, 800, 0), new Vector3(1000, 0, 0), new Vector3(2000, 800, 0), new Vector3(3000, 800, 0) }, matched);
-
-            // Three drones 150 apart side by side: two neighbouring pairs conflict, and every
-            // rearrangement crosses their legs into more conflicts, so the nearest ends stay.
-            Vector3[] row = { new Vector3(0, 0, 0), new Vector3(150, 0, 0), new Vector3(300, 0, 0) };
-            Vector3[] rowEnds = row.Select(v => v + new Vector3(0, 1000, 0)).ToArray();
-            Assert.Equal(rowEnds, FlyVecFun.ContactABOut(row, rowEnds, Quiet));
         }
 
         [Fact]

@@ -34,12 +34,6 @@ namespace FlightRouteV2.Tests
             Vector3[] starts = { new Vector3(0, 0, 0), new Vector3(1000, 0, 0), new Vector3(2000, 0, 0), new Vector3(3000, 0, 0) };
             Vector3[] ends = { new Vector3(3000, 1000, 0), new Vector3(1000, 1000, 0), new Vector3(0, 1000, 0), new Vector3(2000, 1000, 0) };
             Assert.Equal(starts.Select(v => v + new Vector3(0, 1000, 0)), FlyVecFun.ContactABOut(starts, ends, Quiet));
-
-            // Three drones 150 apart side by side: two neighbouring pairs conflict, and every
-            // rearrangement crosses their legs into more conflicts, so the nearest ends stay.
-            Vector3[] row = { new Vector3(0, 0, 0), new Vector3(150, 0, 0), new Vector3(300, 0, 0) };
-            Vector3[] rowEnds = row.Select(v => v + new Vector3(0, 1000, 0)).ToArray();
-            Assert.Equal(rowEnds, FlyVecFun.ContactABOut(row, rowEnds, Quiet));
         }
 
         [Fact]
