@@ -1420,7 +1420,7 @@ namespace FlightRouteV2
             Vector3 Vnormal = CrossPro(V1, V2);
             // Unit normal of the plane; drones are shifted along it, out of the plane, to form
             // layers.
-            Vector3 V3 = Vnormal.NormalizEd(1);
+            Vector3 V3 = Vnormal.Normalized(1);
             //判断碰撞的是哪一架，使其在平面上错开一定层数
             for (int i = 0; i < len; i++)
             {
@@ -1817,12 +1817,12 @@ namespace FlightRouteV2
         /// <param name="layHight"></param>
         private static Matrix GetBasisMatrix(Vector3 aVec, Vector3 bVec, double middleProportion, int offCount, double layHight, string direction)
         {
-            Vector3 zAxis = (bVec - aVec).NormalizEd(1);
+            Vector3 zAxis = (bVec - aVec).Normalized(1);
             Random random = new Random(RandomSeed);
             // A seeded random vector is used to get an axis perpendicular to the path; it is the
             // same every call, and a path parallel to it makes the cross product zero.
             Vector3 arbitraryVec = new Vector3(random.NextDouble(), random.NextDouble(), random.NextDouble());
-            Vector3 xAxis = CrossPro(zAxis, arbitraryVec).NormalizEd(1);
+            Vector3 xAxis = CrossPro(zAxis, arbitraryVec).Normalized(1);
             Vector3 ySxis = CrossPro(zAxis, xAxis);
             double len = (bVec - aVec).GetMag();
             double offSetProportion = middleProportion;
@@ -1985,7 +1985,7 @@ namespace FlightRouteV2
             Vector3 vecE1 = aMid[1] - aMid[0];
             Vector3 vecE2 = aMid[2] - aMid[0];
             Vector3 normal = CrossPro(vecE1, vecE2);
-            Vector3 needMoveVec = normal.NormalizEd(1);
+            Vector3 needMoveVec = normal.Normalized(1);
             // The plane normal of the start formation, made horizontal; its sign is then chosen to
             // point away from the first end point.
             needMoveVec.Y = 0;

@@ -86,7 +86,7 @@ namespace FlightRouteV2
         /// <summary>
         /// 返回同方向、长度为len的新向量；零向量得到NaN分量
         /// </summary>
-        public Vector3 NormalizEd(double len = 1)
+        public Vector3 Normalized(double len = 1)
         {
             return this * (len / GetMag());
         }
@@ -96,7 +96,7 @@ namespace FlightRouteV2
         /// </summary>
         public void Normalize(double len)
         {
-            this = NormalizEd(len);
+            this = Normalized(len);
         }
 
         /// <summary>

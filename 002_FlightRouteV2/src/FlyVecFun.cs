@@ -848,7 +848,7 @@ namespace FlightRouteV2
             Vector3 vectorSub1 = a - b;
             Vector3 vectorSub2 = c - d;
             Vector3 normal = CrossPro(vectorSub1, vectorSub2);
-            Vector3 layUnit = normal.NormalizEd();
+            Vector3 layUnit = normal.Normalized();
             for (int i = 0; i < m; i++)
             {
                 int j = 1;
@@ -1068,8 +1068,8 @@ namespace FlightRouteV2
         /// </summary>
         private static Matrix GetBasisMatrix(Vector3 aVec, Vector3 bVec, double middleProportion = 0.5, int offCount = 0, double layHight = 220)
         {
-            Vector3 uX = (bVec - aVec).NormalizEd();
-            Vector3 uY = CrossPro(Vector3.UnitY, uX).NormalizEd();
+            Vector3 uX = (bVec - aVec).Normalized();
+            Vector3 uY = CrossPro(Vector3.UnitY, uX).Normalized();
             Vector3 uZ = CrossPro(uX, uY);
             double magX = (bVec - aVec).GetMag();
             double offSped;
