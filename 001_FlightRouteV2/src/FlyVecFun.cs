@@ -598,7 +598,7 @@ namespace FlightRouteV2
         /// <param name="b1"></param>
         /// <param name="b2"></param>
         /// <returns></returns>
-        private static double RecentlySquareOfLine(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
+        private static double NearestSquareOfLine(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
         {
             //避免a1，a2相同或b1，b2相同时分母出现0的情况。
             if (a1 == a2) a2 += 1;
@@ -905,7 +905,7 @@ namespace FlightRouteV2
                 {
                     // The cheaper timeless test runs first, and the timed test only for pairs that
                     // pass it; bVecs must have at least aVecs' length.
-                    double lineSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
+                    double lineSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
                     // With the default 32400 this means paths closer than 180 units.
                     if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                     {
@@ -934,7 +934,7 @@ namespace FlightRouteV2
             {
                 for (int j = 0; i + 1 + j < len; j++)
                 {
-                    double lineSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
+                    double lineSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
                     if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                     {
                         double spaceSquare = MinDistanceSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
@@ -960,7 +960,7 @@ namespace FlightRouteV2
             {
                 for (int j = 0; i + 1 + j < len; j++)
                 {
-                    double lineSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
+                    double lineSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
                     if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                     {
                         double spaceSquare = MinDistanceSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
@@ -985,7 +985,7 @@ namespace FlightRouteV2
             {
                 for (int j = 0; i + 1 + j < len; j++)
                 {
-                    double lineSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
+                    double lineSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
                     if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                     {
                         double spaceSquare = MinDistanceSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + j], bVecs[i + 1 + j]);
@@ -1018,7 +1018,7 @@ namespace FlightRouteV2
                     j++;
                     continue;
                 }
-                double lineSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[ j], bVecs[ j]);
+                double lineSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[ j], bVecs[ j]);
                 if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                 {
                     double spaceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[ j], bVecs[ j]);
@@ -1047,7 +1047,7 @@ namespace FlightRouteV2
                     j++;
                     continue;
                 }
-                double lineSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
+                double lineSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
                 if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                 {
                     double spaceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
@@ -1075,7 +1075,7 @@ namespace FlightRouteV2
                     j++;
                     continue;
                 }
-                double lineSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
+                double lineSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
                 if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                 {
                     double spaceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
@@ -1103,7 +1103,7 @@ namespace FlightRouteV2
                     j++;
                     continue;
                 }
-                double lineSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
+                double lineSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);
                 if (lineSquare < LineDistanceSquare)//运行路线的平方距离小于LineDistanceSquare
                 {
                     double spaceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[j], bVecs[j]);

@@ -330,7 +330,7 @@ namespace FlightRouteV2
         /// clamped parameters s and t in [0,1]. A zero-length segment is nudged by adding 1 to its
         /// end point, so the direction vector never has zero length.
         /// </summary>
-        private static double RecentlySquareOfLine(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
+        private static double NearestSquareOfLine(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
         {
             if (a1 == a2)
                 a2 += 1;
@@ -564,7 +564,7 @@ namespace FlightRouteV2
             {
                 for (int n = 0; i + 1 + n < m; n++)
                 {
-                    double minDistanceSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
+                    double minDistanceSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
                     if (minDistanceSquare < lineDistanceSquare)
                     {
                         double realDistanceSquare = MinDistanceSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
@@ -586,7 +586,7 @@ namespace FlightRouteV2
             {
                 for (int n = 0; i + 1 + n < m; n++)
                 {
-                    double minDistanceSquare = RecentlySquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
+                    double minDistanceSquare = NearestSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
                     if (minDistanceSquare < lineDistanceSquare)
                     {
                         double realDistanceSquare = MinDistanceSquareOfLine(aVecs[i], bVecs[i], aVecs[i + 1 + n], bVecs[i + 1 + n]);
@@ -610,7 +610,7 @@ namespace FlightRouteV2
             {
                 if (onlyPlaneId == i)
                     continue;
-                double minDistanceSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
+                double minDistanceSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
                 if (minDistanceSquare < lineDistanceSquare)//射线判定空域
                 {
                     double realDistanceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
@@ -628,7 +628,7 @@ namespace FlightRouteV2
             {
                 if (onlyPlaneId == i)
                     continue;
-                double minDistanceSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
+                double minDistanceSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
                 if (minDistanceSquare < lineDistanceSquare)//射线判定空域
                 {
                     double realDistanceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
@@ -646,7 +646,7 @@ namespace FlightRouteV2
             {
                 if (onlyPlaneId == i)
                     continue;
-                double minDistanceSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
+                double minDistanceSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
                 if (minDistanceSquare < lineDistanceSquare)//射线判定空域
                 {
                     double realDistanceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
@@ -664,7 +664,7 @@ namespace FlightRouteV2
             {
                 if (onlyPlaneId == i)
                     continue;
-                double minDistanceSquare = RecentlySquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
+                double minDistanceSquare = NearestSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
                 if (minDistanceSquare < lineDistanceSquare)//射线判定空域
                 {
                     double realDistanceSquare = MinDistanceSquareOfLine(aVecs[onlyPlaneId], bVecs[onlyPlaneId], aVecs[i], bVecs[i]);
