@@ -411,15 +411,12 @@ namespace FlightRouteV2
         private static double AngleBetween(Vector3 v1, Vector3 v2)
         {
             double dotProduct = DotPro(v1, v2);
-            double magnitude1 = v1.GetMag();
-            double magnitude2 = v2.GetMag();
 
             // atan2(|v1×v2|, v1·v2) gives the unsigned angle in 0..π and stays accurate near 0 and
-            // π, unlike acos; the magnitudes computed above are not used.
-            double cosTheta = Math.Atan2(CrossPro(v1, v2).GetMag(),dotProduct);
+            // π, unlike acos.
+            double theta = Math.Atan2(CrossPro(v1, v2).GetMag(),dotProduct);
             // Converts to degrees, so the result lies in 0..180.
-            double angle = cosTheta* (180 / Math.PI);
-            return angle;
+            return theta* (180 / Math.PI);
         }
 
         /// <summary>
@@ -440,8 +437,7 @@ namespace FlightRouteV2
             // Signed distance of vec4 from the plane along the unit normal; subtracting normal
             // times that distance drops vec4 straight onto the plane.
             double horizon = DotPro(normal, vec4) - dist;
-            Vector3 intersection = vec4 - normal * horizon;
-            return intersection;
+            return vec4 - normal * horizon;
 
         }
 
@@ -535,13 +531,11 @@ namespace FlightRouteV2
             Vector3 vec13 = vec3 - vec1;
 
             double dotProduct = DotPro(vec12, vec13);
-            double magnitude1 = vec12.GetMag();
-            double magnitude2 = vec13.GetMag();
 
             // Angle in degrees between vec1→vec2 and vec1→vec3; below 10° the three count as on
             // one line, which also lets vec3 lie on the same ray beyond vec2.
-            double cosTheta = Math.Atan2(CrossPro(vec12, vec13).GetMag(), dotProduct);
-            double angle = cosTheta * (180 / Math.PI);
+            double theta = Math.Atan2(CrossPro(vec12, vec13).GetMag(), dotProduct);
+            double angle = theta * (180 / Math.PI);
             if (Math.Abs(angle) < 10)
                 return true;
             return false;
@@ -710,8 +704,7 @@ namespace FlightRouteV2
 
             // Returns the squared distance between the closest points of the two paths, with no
             // regard to time; MinDistanceSquareOfLine is the one that checks timing.
-            var squre = dist_x * dist_x + dist_y * dist_y + dist_z * dist_z;
-            return squre;
+            return dist_x * dist_x + dist_y * dist_y + dist_z * dist_z;
         }
 
         /// <summary>
@@ -747,7 +740,7 @@ namespace FlightRouteV2
             {
                 // t is clamped to [0,1] so only the flight window counts; e.g. n2=(10,0,0),
                 // u=(−20,0,0) gives t=0.5 and a gap of 0.
-                t = Math.Max(0.0, Math.Min(1.0, 1.0 * -DotPro(n2, u) / det));
+                t = Math.Max(0.0, Math.Min(1.0, -DotPro(n2, u) / det));
             }
             else
             {
@@ -1142,8 +1135,8 @@ namespace FlightRouteV2
 
             StrPrint("-------智能选择路径计算，开始-------");
             int len = aVecs.Length;
-            List<int> aMidChage = new List<int>();
-            List<int> bMidChage = new List<int>();
+            List<int> aMidChange = new List<int>();
+            List<int> bMidChange = new List<int>();
             Vector3[] aMid = aVecs.ToArray();
             Vector3[] bMid = bVecs.ToArray();
             // A start point within sqrt(threshold) of some end point (5 units by default) keeps
@@ -1160,14 +1153,14 @@ namespace FlightRouteV2
                     {
                         if (GageLengthSquare(aVecs[i], bVecs[j]) <= staticThresholdSquare)
                         {
-                            aMidChage.Add(i);
-                            bMidChage.Add(j);
+                            aMidChange.Add(i);
+                            bMidChange.Add(j);
                             break;
                         }
                     }
                 }
-                aMid = RemoveElementsAtIndices(aMid, aMidChage);
-                bMid = RemoveElementsAtIndices(bMid, bMidChage);
+                aMid = RemoveElementsAtIndices(aMid, aMidChange);
+                bMid = RemoveElementsAtIndices(bMid, bMidChange);
                 len = aMid.Length ;
             }
             
@@ -1217,7 +1210,7 @@ namespace FlightRouteV2
                         disArr[k] = GageLengthSquare(aMid[aArr[aMaxIndex]],bMid[bArr[k]]);
                     }
                     int otherIndex = GetIndexOfMaxOrMin(disArr,false);
-                    newMatch.Add(new int[] { aArr[(aMaxIndex)], bArr[(otherIndex)] });
+                    newMatch.Add(new int[] { aArr[aMaxIndex], bArr[otherIndex] });
                     aArr.RemoveAt(aMaxIndex);
                     bArr.RemoveAt(otherIndex);
                 }
@@ -1334,13 +1327,13 @@ namespace FlightRouteV2
                 // Rebuilds a full-length result in start order: skipped drones end where they
                 // start, and the rest take the matched end points in turn.
                 len = aVecs.Length;
-                // This relies on aMidChage listing the removed indices in ascending order, which
+                // This relies on aMidChange listing the removed indices in ascending order, which
                 // the outer loop over i produces.
                 List<Vector3> containerMid = new List<Vector3>(newBvecs);
                 List<Vector3> containerEnd = new List<Vector3>();
                 for (int i = 0; i < len; i++)
                 {
-                    if (aMidChage.IndexOf(i) != -1)
+                    if (aMidChange.IndexOf(i) != -1)
                     {
                         containerEnd.Add(aVecs[i]);
                     }
@@ -1823,7 +1816,7 @@ namespace FlightRouteV2
             // same every call, and a path parallel to it makes the cross product zero.
             Vector3 arbitraryVec = new Vector3(random.NextDouble(), random.NextDouble(), random.NextDouble());
             Vector3 xAxis = CrossPro(zAxis, arbitraryVec).Normalized(1);
-            Vector3 ySxis = CrossPro(zAxis, xAxis);
+            Vector3 yAxis = CrossPro(zAxis, xAxis);
             double len = (bVec - aVec).GetMag();
             double offSetProportion = middleProportion;
 
@@ -1849,13 +1842,13 @@ namespace FlightRouteV2
             Vector3 middle = aVec + (bVec - aVec) * offSetProportion;
             
             // Rows 1–3 hold the local axes, with the path direction last, and row 4 the ring
-            // centre, so a local point maps to centre + x·ySxis + y·xAxis; GetVecsOnCircle's
+            // centre, so a local point maps to centre + x·yAxis + y·xAxis; GetVecsOnCircle's
             // circles lie across the path.
             Matrix newMa = new Matrix()
             {
-                M11 = ySxis.X,
-                M12 = ySxis.Y,
-                M13 = ySxis.Z,
+                M11 = yAxis.X,
+                M12 = yAxis.Y,
+                M13 = yAxis.Z,
                 M21 = xAxis.X,
                 M22 = xAxis.Y,
                 M23 = xAxis.Z,
@@ -1888,20 +1881,20 @@ namespace FlightRouteV2
 
             // The search radius is the path length divided by paunch, clamped to [minPaunchRadius,
             // maxPaunchRadius]; e.g. length 4000 with paunch 4 gives 1000, within 300..1500.
-            double Diameter = GageLength(aVec, bVec) / paunch;
-            if (Diameter > maxPaunchRadius)
+            double radius = GageLength(aVec, bVec) / paunch;
+            if (radius > maxPaunchRadius)
             {
-                Diameter = maxPaunchRadius;
+                radius = maxPaunchRadius;
             }
-            if (Diameter < minPaunchRadius)
+            if (radius < minPaunchRadius)
             {
-                Diameter = minPaunchRadius;
+                radius = minPaunchRadius;
             }
 
             
             // Number of rings spaced transfer apart, e.g. 1000/300 gives 4 rings; the list grows
             // roughly with the square of this number.
-            int count = (int)Math.Ceiling(Diameter/ transfer);
+            int count = (int)Math.Ceiling(radius/ transfer);
             int layers = count;
 
             if(singleCircle) layers = 1;
@@ -1966,7 +1959,7 @@ namespace FlightRouteV2
             }
 
             // Row count rounds up, so a last, partly filled row is allowed.
-            int width = (int)Math.Ceiling(( double)num / (double)length);
+            int width = (int)Math.Ceiling((double)num / length);
             StrPrint(string.Format("{0}行{1}列", width, length));
             if (width > 2)
             {
