@@ -134,7 +134,7 @@ namespace FlightRouteV2
             // 初始化邻接表
             Dictionary<int, List<int>> graph = new Dictionary<int, List<int>>();
             Dictionary<int, bool> visited = new Dictionary<int, bool>();
-            List<List<int>> connectedAllBoolLists = new List<List<int>>();
+            List<List<int>> connectedList = new List<List<int>>();
 
 
             // 第一步：收集所有唯一的节点
@@ -165,11 +165,11 @@ namespace FlightRouteV2
                     List<int> connected = new List<int>();
                     // 使用深度优先搜索（DFS）来找到所有连通的节点
                     DFS(node, connected, graph, visited);
-                    connectedAllBoolLists.Add(connected); // 将连通的节点集合添加到结果列表
+                    connectedList.Add(connected); // 将连通的节点集合添加到结果列表
                 }
             }
 
-            return connectedAllBoolLists;
+            return connectedList;
         }
         private static void DFS(int node, List<int> connected, Dictionary<int, List<int>> graph, Dictionary<int, bool> visited)
         {
@@ -271,8 +271,7 @@ namespace FlightRouteV2
 
         private static Vector3 SetMiddleVec(Vector3 aVec, Vector3 bVec, double middlePos = 0.5)
         {
-            Vector3 newVec = (bVec - aVec) * middlePos + aVec;
-            return newVec;
+            return (bVec - aVec) * middlePos + aVec;
         }
         private static double GageLength(Vector3 v1, Vector3 v2)
         {
@@ -338,12 +337,12 @@ namespace FlightRouteV2
                 b2 += 1;
             // 计算线段A和线段B的方向向量
             double aTimeX =a2.X - a1.X,aTimeY = a2.Y - a1.Y,aTimeZ = a2.Z - a1.Z,bTimeX =b2.X - b1.X,bTimeY =b2.Y - b1.Y,bTimeZ = b2.Z - b1.Z;
-            double a1a2 = a1.X - b1.X, a1a2Y = a1.Y - b1.Y, a1a2Z = a1.Z - b1.Z;
+            double a1b1X = a1.X - b1.X, a1b1Y = a1.Y - b1.Y, a1b1Z = a1.Z - b1.Z;
             double aTimeQ = aTimeX * aTimeX + aTimeY * aTimeY + aTimeZ * aTimeZ;
             double aTimeBTime = aTimeX * bTimeX + aTimeY * bTimeY + aTimeZ * bTimeZ;
             double bTimeQ = bTimeX * bTimeX + bTimeY * bTimeY + bTimeZ * bTimeZ;
-            double aTimeA1A2 = aTimeX * a1a2 + aTimeY * a1a2Y + aTimeZ * a1a2Z;
-            double bTimeA1A2 = bTimeX * a1a2 + bTimeY * a1a2Y + bTimeZ * a1a2Z;
+            double aTimeA1B1 = aTimeX * a1b1X + aTimeY * a1b1Y + aTimeZ * a1b1Z;
+            double bTimeA1B1 = bTimeX * a1b1X + bTimeY * a1b1Y + bTimeZ * a1b1Z;
             double inputD = aTimeQ * bTimeQ - (aTimeBTime * aTimeBTime);
             double sC = inputD, tC = inputD;
             double sN = 0.0, tN = 0.0;
@@ -353,25 +352,25 @@ namespace FlightRouteV2
             {
                 sN = 0.0;
                 sC = 1.0;
-                tN = bTimeA1A2;
+                tN = bTimeA1B1;
                 tC = bTimeQ;
             }
             else
             {
-                sN = aTimeBTime * bTimeA1A2 - bTimeQ * aTimeA1A2;
-                tN = aTimeQ * bTimeA1A2 - aTimeBTime * aTimeA1A2;
+                sN = aTimeBTime * bTimeA1B1 - bTimeQ * aTimeA1B1;
+                tN = aTimeQ * bTimeA1B1 - aTimeBTime * aTimeA1B1;
                 // s is clamped to the segment ends. When s is clamped, t is recomputed for that
                 // end, with 0 matched to a1 and sC matched to a2.
                 if (sN < 0)
                 {
                     sN = 0;
-                    tN = bTimeA1A2;
+                    tN = bTimeA1B1;
                     tC = bTimeQ;
                 }
                 else if (sN > sC)
                 {
                     sN = sC;
-                    tN = bTimeA1A2 + aTimeBTime;
+                    tN = bTimeA1B1 + aTimeBTime;
                     tC = bTimeQ;
                 }
 
@@ -381,26 +380,26 @@ namespace FlightRouteV2
             if (tN < 0)
             {
                 tN = 0;
-                if (-aTimeA1A2 < 0)
+                if (-aTimeA1B1 < 0)
                     sN = 0;
-                else if (-aTimeA1A2 > aTimeQ)
+                else if (-aTimeA1B1 > aTimeQ)
                     sN = sC;
                 else
                 {
-                    sN = -aTimeA1A2;
+                    sN = -aTimeA1B1;
                     sC = aTimeQ;
                 }
             }
             else if (tN > tC)
             {
                 tN = tC;
-                if (-aTimeA1A2 + aTimeBTime < 0)
+                if (-aTimeA1B1 + aTimeBTime < 0)
                     sN = 0;
-                else if (-aTimeA1A2 + aTimeBTime > aTimeQ)
+                else if (-aTimeA1B1 + aTimeBTime > aTimeQ)
                     sN = sC;
                 else
                 {
-                    sN = -aTimeA1A2 + aTimeBTime;
+                    sN = -aTimeA1B1 + aTimeBTime;
                     sC = aTimeQ;
                 }
             }
@@ -415,8 +414,8 @@ namespace FlightRouteV2
                 tI = tN / tC;
             // This is the vector between the two closest points, (a1 + s·dA) - (b1 + t·dB). Its
             // squared length is returned.
-            double cA1A2X = a1a2 + (sI * aTimeX) - (tI * bTimeX), cA1A2Y = a1a2Y + (sI * aTimeY) - (tI * bTimeY), cA12 = a1a2Z + (sI * aTimeZ) - (tI * bTimeZ);
-            return cA1A2X * cA1A2X + cA1A2Y * cA1A2Y + cA12 * cA12;
+            double cA1B1X = a1b1X + (sI * aTimeX) - (tI * bTimeX), cA1B1Y = a1b1Y + (sI * aTimeY) - (tI * bTimeY), cA1B1Z = a1b1Z + (sI * aTimeZ) - (tI * bTimeZ);
+            return cA1B1X * cA1B1X + cA1B1Y * cA1B1Y + cA1B1Z * cA1B1Z;
         }
         private static bool IsEqual(double x, double y)
         {
@@ -724,10 +723,10 @@ namespace FlightRouteV2
                     {
                         aPosCenterToBVecsLength[i] = GageLengthSquare(aVecs[aIndex[aIMaxIndex]], bVecs[bIndex[i]]);
                     }
-                    int thisBIMipIndex = GetIndexOfMaxOrMin(aPosCenterToBVecsLength, false);
-                    matching.Add(new int[] { aIndex[aIMaxIndex], bIndex[thisBIMipIndex] });
+                    int thisBIMinIndex = GetIndexOfMaxOrMin(aPosCenterToBVecsLength, false);
+                    matching.Add(new int[] { aIndex[aIMaxIndex], bIndex[thisBIMinIndex] });
                     aIndex.RemoveAt(aIMaxIndex);
-                    bIndex.RemoveAt(thisBIMipIndex);
+                    bIndex.RemoveAt(thisBIMinIndex);
 
                 }
                 else
@@ -737,9 +736,9 @@ namespace FlightRouteV2
                     {
                         bPosCenterToAVecsLength[i] = GageLengthSquare(aVecs[aIndex[i]], bVecs[bIndex[bIMaxIndex]]);
                     }
-                    int thisBIMipIndex = GetIndexOfMaxOrMin(bPosCenterToAVecsLength, false);
-                    matching.Add(new int[] { aIndex[thisBIMipIndex], bIndex[bIMaxIndex] });
-                    aIndex.RemoveAt(thisBIMipIndex);
+                    int thisBIMinIndex = GetIndexOfMaxOrMin(bPosCenterToAVecsLength, false);
+                    matching.Add(new int[] { aIndex[thisBIMinIndex], bIndex[bIMaxIndex] });
+                    aIndex.RemoveAt(thisBIMinIndex);
                     bIndex.RemoveAt(bIMaxIndex);
 
                 }
@@ -765,15 +764,15 @@ namespace FlightRouteV2
                     itemPermutations.RemoveAt(0);
                     List<int> itemAreaSize = new List<int> { AirImitation(aVecs, newBVecs).Count };
                     List<Vector3[]> itemNewBVecs = new List<Vector3[]> { newBVecs };
-                    foreach (var sign in itemPermutations)
+                    foreach (var perm in itemPermutations)
                     {
                         Vector3[] thisBVecs = newBVecs.ToArray();
                         // The permutation is applied by swapping neighbours along its sequence.
                         // The resulting layout is not the permutation read as a direct mapping.
-                        for (int i = 0; i < sign.Count - 1; i++)
+                        for (int i = 0; i < perm.Count - 1; i++)
                         {
-                            int swapA = sign[i];
-                            int swapB = sign[i + 1];
+                            int swapA = perm[i];
+                            int swapB = perm[i + 1];
                             Vector3 valueA = thisBVecs[swapA];
                             thisBVecs[swapA] = thisBVecs[swapB];
                             thisBVecs[swapB] = valueA;
@@ -825,7 +824,7 @@ namespace FlightRouteV2
                 else
                     break;
             }
-            bool isOnline = false;
+            bool isOnLine = false;
             // The loop stops at the first quadruple that is not collinear. a, b, c and d keep that
             // quadruple so it can supply the layer normal below.
             for (int i = 0; i < m; i++)
@@ -834,13 +833,13 @@ namespace FlightRouteV2
                 b = bVecs[m - i - 1];
                 c = aVecs[m - i - 1];
                 d = bVecs[i];
-                isOnline = IsVecsOnLine(a, b, c, d);
-                if (!isOnline)
+                isOnLine = IsVecsOnLine(a, b, c, d);
+                if (!isOnLine)
                 {
                     break;
                 }
             }
-            if (isOnline)
+            if (isOnLine)
             {
                 StrPrint("所有点都在一条直线上!");
                 return res;
@@ -983,9 +982,9 @@ namespace FlightRouteV2
                 StrPrint($"第二次绕行进度：{(int)(((double)(index2) / nodeSuspect.Count) * 100)}%");
                 bool bIsStop = false;
                 List<Vector3> middleAB1 = GetRingVec(aVecs[nodeId], bVecs[nodeId], 0.5);
-                foreach (var midle1Vec in middleAB1)
+                foreach (var middle1Vec in middleAB1)
                 {
-                    bPossible[nodeId] = midle1Vec;
+                    bPossible[nodeId] = middle1Vec;
                     // The search nests three levels: midpoint ring, then a ring near a, then a
                     // ring near b. The sizes multiply, so each conflicting drone can require many
                     // collision checks.
@@ -1063,8 +1062,8 @@ namespace FlightRouteV2
         /// The rows are an orthonormal frame whose last axis (row 3) runs along a→b, so circles in
         /// the local X–Y plane lie across the path, and row 4 is the origin.
         /// If a→b is parallel to UnitY, uY normalises a zero vector. Odd offCount values move the
-        /// origin toward b, and even ones move it toward a. Example: with offCount = 1, offSped =
-        /// middleProportion + layHight / magX.
+        /// origin toward b, and even ones move it toward a. Example: with offCount = 1,
+        /// offSetProportion = middleProportion + layHight / magX.
         /// </summary>
         private static Matrix GetBasisMatrix(Vector3 aVec, Vector3 bVec, double middleProportion = 0.5, int offCount = 0, double layHight = 220)
         {
@@ -1072,12 +1071,12 @@ namespace FlightRouteV2
             Vector3 uY = CrossPro(Vector3.UnitY, uX).Normalized();
             Vector3 uZ = CrossPro(uX, uY);
             double magX = (bVec - aVec).GetMag();
-            double offSped;
+            double offSetProportion;
             if (offCount % 2 == 1)
-                offSped = middleProportion + (offCount + 2) / 2 * layHight / magX;
+                offSetProportion = middleProportion + (offCount + 2) / 2 * layHight / magX;
             else
-                offSped = middleProportion - (offCount + 1) / 2 * layHight / magX;
-            Vector3 offsetVec = aVec + (bVec - aVec) * offSped;
+                offSetProportion = middleProportion - (offCount + 1) / 2 * layHight / magX;
+            Vector3 offsetVec = aVec + (bVec - aVec) * offSetProportion;
             Matrix bMatrix = new Matrix
             {
                 M11 = uZ.X,
